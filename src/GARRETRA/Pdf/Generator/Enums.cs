@@ -1,0 +1,52 @@
+namespace GARRETRA.Pdf.Generator
+{
+    /// <summary>
+    /// Specifies the point type of a path point.
+    /// </summary>
+    public enum PdfPointType
+    {
+        /// <summary>
+        /// Unknown point type
+        /// </summary>
+        Unknown = 0,
+
+        /// <summary>
+        /// A path marker.
+        /// </summary>
+        Mark = 1,
+
+        /// <summary>
+        /// A line of the path. 
+        /// </summary>
+        Line = 2,
+
+        /// <summary>
+        /// A Bezier curve.
+        /// </summary>
+        Bezier = 3,
+
+        /// <summary>
+        /// ControlPoint.
+        /// </summary>
+        ControlPoint = 4,
+
+        /// <summary>
+        /// A path figure close marker.
+        /// </summary>
+        Close = 128
+    }
+
+    /// <summary>
+    /// The values run from 0 to 5 in the same order as the Windows Forms DashStyle members of the
+    /// same names.
+    /// </summary>
+    public enum WFDashStyle
+    {
+        Solid = 0,
+        Dash = 1,
+        Dot = 2,
+        DashDot = 3,
+        DashDotDot = 4,
+        Custom = 5,
+    }
+}
