@@ -124,6 +124,7 @@ namespace GARRETRA.Pdf.Generator
             if (streamContent != null)
                 streamContent.Dispose();
             streamContent = new MemoryStream(content);
+            dictionary.SetEntry("Length", streamContent.Length.ToString(CultureInfo.InvariantCulture));
         }
 
         internal void AddContentLine(string content)

@@ -1689,13 +1689,9 @@ namespace GARRETRA.Pdf.Generator
                     "{0:F4} {1:F4} l", center.X, AdjustY(center.Y)));
                 activePage.AddContentLine(string.Format(CultureInfo.InvariantCulture,
                     "{0:F4} {1:F4} l", points[0].X, AdjustY(points[0].Y)));
-                if (fillColor.A != 0)
-                {
-                    // "F" paints and ends the path, so the "S" that follows has no path left to
-                    // stroke.
-                    activePage.AddContentLine("F");
-                }
-                activePage.AddContentLine("S");
+                // "B" fills and strokes the path in one operator; without a fill it is only
+                // stroked.
+                activePage.AddContentLine(fillColor.A != 0 ? "B" : "S");
             }
             finally
             {

@@ -1,0 +1,8 @@
+namespace WinHost.CSharp
+{
+    public enum ImageSize
+    {
+        Small,
+        Large,
+    }
+}
