@@ -761,9 +761,11 @@ namespace GARRETRA.Pdf.Generator
                 // transform. This is why the Td y below is negated.
                 if (!tm.IsIdentity)
                 {
-                    // The offsets are negated here, matching the negated y in the Td that follows.
+                    // The second row is negated to flip y, as the identity case below does. The
+                    // offsets are negated because tm, built by appending, turns about the negated
+                    // pivot.
                     activePage.AddContentLine(string.Format(CultureInfo.InvariantCulture, "{0:F4} {1:F4} {2:F4} {3:F4} {4:F4} {5:F4} Tm",
-                        tm.M11, tm.M12, tm.M21, tm.M22, -tm.OffsetX, -tm.OffsetY));
+                        tm.M11, tm.M12, -tm.M21, -tm.M22, -tm.OffsetX, -tm.OffsetY));
                 }
                 else
                 {
@@ -1864,10 +1866,10 @@ namespace GARRETRA.Pdf.Generator
             SaveGraphicState();
 
             clip = clipRect;
-            UpdateClip();
             // The restore also reset the current transform on the page, so the held matrix is
-            // written out again after the clip.
+            // written out again before the clip, which is in the caller's coordinates.
             UpdateMatrix(false);
+            UpdateClip();
         }
 
         private void UpdateClip()
