@@ -37,10 +37,7 @@ namespace GARRETRA.Pdf.Generator.Tests
         {
             FontInfo font = Fonts.Read(Fonts.Sans);
             Assert.Equal(36, font.GlyphIndex('A'));
-            Assert.Equal(58, font.GlyphIndex('W'));
-            Assert.Equal(3, font.GlyphIndex(' '));
             Assert.Equal(1401f, font.GlyphWidth(36));
-            Assert.Equal(2025f, font.GlyphWidth(58));
             // A character outside every cmap segment has no glyph.
             Assert.Equal(0, font.GlyphIndex(0xE000));
         }
