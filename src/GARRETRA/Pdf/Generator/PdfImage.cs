@@ -15,13 +15,17 @@ namespace GARRETRA.Pdf.Generator
         {
             // The JPEG data must not be deflated again.
             compressStream = false;
-            BitmapFrame frame = image.Frames[0];
             byte[] jpeg = Encode(image);
+            // Size and colour space are read back from the JPEG itself: the encoder turns formats
+            // other than grey and CMYK into RGB, and its rotation may swap width and height.
+            BitmapFrame encoded;
+            using (var memory = new MemoryStream(jpeg))
+                encoded = new JpegBitmapDecoder(memory, BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
             SetEntry("Type", "/XObject");
             SetEntry("Subtype", "/Image");
-            SetEntry("Width", frame.PixelWidth.ToString(CultureInfo.InvariantCulture));
-            SetEntry("Height", frame.PixelHeight.ToString(CultureInfo.InvariantCulture));
-            SetEntry("ColorSpace", ColorSpace(jpeg));
+            SetEntry("Width", encoded.PixelWidth.ToString(CultureInfo.InvariantCulture));
+            SetEntry("Height", encoded.PixelHeight.ToString(CultureInfo.InvariantCulture));
+            SetEntry("ColorSpace", ColorSpace(encoded.Format));
             SetEntry("BitsPerComponent", "8");
             SetEntry("Filter", "/DCTDecode");
             SetContent(jpeg);
@@ -49,21 +53,13 @@ namespace GARRETRA.Pdf.Generator
             }
         }
 
-        /// <summary>
-        /// The encoder keeps grey and CMYK frames as such and turns any other format into RGB, so
-        /// the colour space is read back from the JPEG itself.
-        /// </summary>
-        private static string ColorSpace(byte[] jpeg)
+        private static string ColorSpace(PixelFormat format)
         {
-            using (var memory = new MemoryStream(jpeg))
-            {
-                PixelFormat format = new JpegBitmapDecoder(memory, BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0].Format;
-                if (format == PixelFormats.Gray8)
-                    return "/DeviceGray";
-                if (format == PixelFormats.Cmyk32)
-                    return "/DeviceCMYK";
-                return "/DeviceRGB";
-            }
+            if (format == PixelFormats.Gray8)
+                return "/DeviceGray";
+            if (format == PixelFormats.Cmyk32)
+                return "/DeviceCMYK";
+            return "/DeviceRGB";
         }
     }
 }
