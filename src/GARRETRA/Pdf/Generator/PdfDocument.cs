@@ -565,9 +565,10 @@ namespace GARRETRA.Pdf.Generator
             get
             {
                 // The scale reads Transform and PageScale, so the result is the media box
-                // expressed in the coordinates the caller draws in.
-                double scaleX = Transform.M11 * PageScale;
-                double scaleY = Transform.M22 * PageScale;
+                // expressed in the coordinates the caller draws in. Only the size of each scale
+                // counts, as the page's base transform flips y.
+                double scaleX = Math.Abs(Transform.M11 * PageScale);
+                double scaleY = Math.Abs(Transform.M22 * PageScale);
                 return new Rect(mediaBox.Left / scaleX, mediaBox.Top / scaleY, mediaBox.Width / scaleX, mediaBox.Height / scaleY);
             }
         }
@@ -799,6 +800,11 @@ namespace GARRETRA.Pdf.Generator
                     }
                 }
                 activePage.AddContentLine("> Tj");
+                // The render mode outlives ET, so a stroked string sets it back to fill.
+                if (TextMode.Fill != textMode)
+                {
+                    activePage.AddContentLine("0 Tr");
+                }
                 activePage.AddContentLine("ET");
             }
             finally
@@ -838,7 +844,12 @@ namespace GARRETRA.Pdf.Generator
 
         public void DrawString(string text, Font font, double x, double y, AlignmentX xAlign, AlignmentY yAlign, TextMode textMode)
         {
-            DrawString(text, font, new Rect(x, y, Double.MaxValue, Double.MaxValue), xAlign, yAlign, textMode);
+            // The alignment says which part of the text stands at the point, so the text is laid
+            // out in a rectangle of its own size placed around the point.
+            Size size = MeasureString(text, font);
+            double left = xAlign == AlignmentX.Center ? x - size.Width / 2.0 : xAlign == AlignmentX.Right ? x - size.Width : x;
+            double top = yAlign == AlignmentY.Center ? y - size.Height / 2.0 : yAlign == AlignmentY.Bottom ? y - size.Height : y;
+            DrawString(text, font, new Rect(left, top, size.Width, size.Height), xAlign, yAlign, textMode);
         }
 
         public static FontInfo GetFontInfo(Font font)
