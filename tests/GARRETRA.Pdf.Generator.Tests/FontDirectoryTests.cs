@@ -27,9 +27,14 @@ namespace GARRETRA.Pdf.Generator.Tests
                 key.SetValue("DejaVu Sans (TrueType)", Fonts.Sans);
                 key.SetValue("DejaVu Sans Bold (TrueType)", "DejaVuSans-Bold.ttf");
             }
-            // A cache left by an earlier run would be read instead of the registry.
+            // A cache left by an earlier run would be read instead of the registry. The new one is
+            // held open, as another process may hold it, so the scan cannot save what it found and
+            // every lookup below must answer all the same.
             File.Delete(Path.GetTempPath() + "ElroriaFontCache.bin");
+            CacheHeldOpen = new FileStream(Path.GetTempPath() + "ElroriaFontCache.bin", FileMode.Create, FileAccess.ReadWrite, FileShare.None);
         }
+
+        private static readonly FileStream CacheHeldOpen;
 
         [Fact]
         public void FindsRegisteredFontsByFamilyAndStyle()

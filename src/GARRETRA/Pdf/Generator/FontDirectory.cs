@@ -219,6 +219,13 @@ namespace GARRETRA.Pdf.Generator
 			{
 				SearchForFonts();
 			}
+			catch (IOException)
+			{
+				// The cache is only a shortcut for the next run; the fonts just scanned stay in use.
+			}
+			catch (UnauthorizedAccessException)
+			{
+			}
 
 			SearchForFonts();
 		}
@@ -251,6 +258,10 @@ namespace GARRETRA.Pdf.Generator
 			catch (IOException)
 			{
 				plainFonts = null;
+			}
+			catch (UnauthorizedAccessException)
+			{
+				// A cache that may not be opened for writing is left alone, and the fonts are scanned.
 			}
 			// Any missing or empty table forces a full scan. For example, a machine without a
 			// single bold-italic font scans on every run.

@@ -284,10 +284,11 @@ namespace GARRETRA.Pdf.Generator
             {
                 // idRangeOffset is a byte offset measured from its own slot in the idRangeOffset
                 // array; halving it and subtracting the slots left in that array (count - segment)
-                // turns it into an index into cMapGlyphIdArray.
+                // turns it into an index into cMapGlyphIdArray. A glyph found there other than 0
+                // (missing) takes idDelta too.
                 int index = character - cMapStartCount[segment] + (cMapIdRangeOffset[segment] / 2) - (count - segment);
                 if (index >= 0 && index < cMapGlyphIdArray.Length)
-                    return cMapGlyphIdArray[index];
+                    return cMapGlyphIdArray[index] == 0 ? 0 : (cMapGlyphIdArray[index] + cMapIdDelta[segment]) % 65536;
 
                 //Error !!
                 return 0;
@@ -349,10 +350,8 @@ namespace GARRETRA.Pdf.Generator
         private static double ReadFixed(byte[] bytes, long offset)
         {
             var mantissa = ReadInt16(bytes, offset);
-            // The integer and fraction parts are combined keeping the sign of the integer part,
-            // e.g. -12 with 0x8000 gives -12.5.
-            if (mantissa < 0)
-                return mantissa - (ReadUInt16(bytes, offset + 2)/65536.0);
+            // The signed integer part and the unsigned fraction add up, e.g. -12 with 0x8000
+            // gives -11.5.
             return mantissa + (ReadUInt16(bytes, offset + 2)/65536.0);
         }
 
@@ -414,12 +413,13 @@ namespace GARRETRA.Pdf.Generator
             {
                 int recordStart = (i * 12) + 6;
                 var platID = ReadUInt16(bytes, tableOffset + recordStart);
-                var encodingID = ReadUInt16(bytes, tableOffset + recordStart + 6);
+                var nameID = ReadUInt16(bytes, tableOffset + recordStart + 6);
                 var strLen = ReadUInt16(bytes, tableOffset + recordStart + 8);
                 var strOffset = ReadUInt16(bytes, tableOffset + recordStart + 10);
-                // Only Windows Unicode BMP (3,1) names are decoded as UTF-16BE; string offsets are
-                // relative to the string storage offset in the table header.
-                if (encodingID == 1 && platID == 3)
+                // Only the family names (name ID 1) of the Windows platform are kept, decoded as
+                // UTF-16BE; string offsets are relative to the string storage offset in the table
+                // header.
+                if (nameID == 1 && platID == 3)
                 {
                     var fname = Encoding.BigEndianUnicode.GetString(bytes, tableOffset + startOfStrings + strOffset,
                         strLen);

@@ -84,10 +84,19 @@ namespace GARRETRA.Pdf.Generator
                         streamContent.Write(new byte[] {0x78, 0x9C}, 0, 2);
                         //As we only write linearly to MemoryStream we should never hit so mem issues
                         // ReSharper disable once UseObjectOrCollectionInitializer
+                        byte[] data = origStream.ToArray();
                         using (var deflate = new DeflateStream(streamContent, CompressionMode.Compress, true))
                         {
-                            deflate.Write(origStream.ToArray(), 0, (int) origStream.Length);
+                            deflate.Write(data, 0, data.Length);
                         }
+                        // The zlib stream ends with the Adler-32 checksum of the uncompressed bytes.
+                        uint a = 1, b = 0;
+                        foreach (byte value in data)
+                        {
+                            a = (a + value) % 65521;
+                            b = (b + a) % 65521;
+                        }
+                        streamContent.Write(new[] { (byte)(b >> 8), (byte)b, (byte)(a >> 8), (byte)a }, 0, 4);
                     }
                     catch (ArgumentNullException)
                     {

@@ -23,22 +23,21 @@ namespace GARRETRA.Pdf.Generator
             : base(doc)
         {
             nameCounter++;
-            this.registry = string.Format(CultureInfo.InvariantCulture, "GARRETRAReg{0:03d}", nameCounter);
-            this.ordering = string.Format(CultureInfo.InvariantCulture, "GARRETRAOrd{0:03d}", nameCounter);
+            this.registry = string.Format(CultureInfo.InvariantCulture, "GARRETRAReg{0:D3}", nameCounter);
+            this.ordering = string.Format(CultureInfo.InvariantCulture, "GARRETRAOrd{0:D3}", nameCounter);
             this.supplement = "0";
             this.fileName = this.registry + "-" + this.ordering + "-000";
 
             // The CMapName entry must match the /CMapName written into the stream by Update.
             this.SetEntry("Type", "/CMap");
             this.SetEntry("CMapName", "/" + this.fileName);
-            using (PdfDictionary cidSystemInfo = new PdfDictionary(doc, false))
-            {
-                cidSystemInfo.SetEntry("Registry", "(" + registry + ")");
-                cidSystemInfo.SetEntry("Ordering", "(" + ordering + ")");
-                cidSystemInfo.SetEntry("Supplement", supplement);
+            // The CMap owns the dictionary and disposes it with itself.
+            PdfDictionary cidSystemInfo = new PdfDictionary(doc, false);
+            cidSystemInfo.SetEntry("Registry", "(" + registry + ")");
+            cidSystemInfo.SetEntry("Ordering", "(" + ordering + ")");
+            cidSystemInfo.SetEntry("Supplement", supplement);
 
-                this.SetEntry("CIDSystemInfo", cidSystemInfo, true);
-            }
+            this.SetEntry("CIDSystemInfo", cidSystemInfo, true);
         }
 
         /// <summary>
@@ -123,12 +122,12 @@ namespace GARRETRA.Pdf.Generator
             glyphCodes.Sort();
             foreach (int glyphCode in glyphCodes)
             {
-                // Each mapping gets its own one-entry begincidchar block.
-                this.AddContentLine("1 begincidchar");
-                // The glyph code is written as four hex digits and the character as its decimal
-                // code. For example, glyph 0x41 mapped to 'A' gives "<0041> 0065".
-                this.AddContentLine(string.Format(CultureInfo.InvariantCulture, "<{0:x04}> {1:d04}", glyphCode, (int)charDict[glyphCode]));
-                this.AddContentLine("endcidchar");
+                // Each mapping gets its own one-entry beginbfchar block, as a ToUnicode CMap
+                // takes. The glyph code and the character are written as four hex digits each.
+                // For example, glyph 0x24 mapped to 'A' gives "<0024> <0041>".
+                this.AddContentLine("1 beginbfchar");
+                this.AddContentLine(string.Format(CultureInfo.InvariantCulture, "<{0:x04}> <{1:x04}>", glyphCode, (int)charDict[glyphCode]));
+                this.AddContentLine("endbfchar");
             }
         }
     }

@@ -44,7 +44,7 @@ namespace GARRETRA.Pdf.Generator
         private readonly Dictionary<byte, PdfGraphicState> alphaStrokeMap = new Dictionary<byte, PdfGraphicState>();
         private readonly Dictionary<PatternEntry, PdfImagePattern> patternMap = new Dictionary<PatternEntry, PdfImagePattern>();
         private readonly Stack<Matrix> transformStack = new Stack<Matrix>();
-        private readonly Stack<Rect> clipStack = new Stack<Rect>();
+        private readonly Stack<Rect?> clipStack = new Stack<Rect?>();
 
         #endregion
 
@@ -94,8 +94,8 @@ namespace GARRETRA.Pdf.Generator
             {
                 TimeSpan tzo = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
                 // The PDF date form is D:YYYYMMDDHHmmSS followed by the UTC offset as +HH'mm'. The
-                // minutes are written without zero padding.
-                return "(D:" + DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + tzo.Hours.ToString("+00;-#00", CultureInfo.InvariantCulture) + '\'' + tzo.Minutes.ToString(CultureInfo.InvariantCulture) + "')";
+                // sign stands before the hours only, and the minutes take two digits.
+                return "(D:" + DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + tzo.Hours.ToString("+00;-#00", CultureInfo.InvariantCulture) + '\'' + Math.Abs(tzo.Minutes).ToString("00", CultureInfo.InvariantCulture) + "')";
             }
         }
 
@@ -113,6 +113,9 @@ namespace GARRETRA.Pdf.Generator
             // with y growing downward as in WPF.
             matrix = new Matrix(1, 0, 0, -1, 0, MediaBox.Height);
             clip = null;
+            // Saved states belong to the page they were saved on.
+            transformStack.Clear();
+            clipStack.Clear();
             // This save is the base level that SetClip restores to before it applies a new clip.
             activePage.SaveGraphicState();
             UpdateMatrix(true);
@@ -190,7 +193,7 @@ namespace GARRETRA.Pdf.Generator
         internal PdfImage GetPdfImage(JpegBitmapEncoder image)
         {
             // With reuse on, the same encoder object maps to one shared image object. With reuse
-            // off, a new image is built and disposed, and null is returned.
+            // off, a new image is built on every call, and the caller owns it.
             if (reuseImages && imageMap.ContainsKey(image))
             {
                 return imageMap[image];
@@ -204,9 +207,9 @@ namespace GARRETRA.Pdf.Generator
                 if (reuseImages)
                 {
                     imageMap[image] = localImage;
-                    ret = localImage;
-                    localImage = null;
                 }
+                ret = localImage;
+                localImage = null;
             }
             finally
             {
@@ -323,8 +326,13 @@ namespace GARRETRA.Pdf.Generator
                         }
                     }
                 }
-                catch (IOException)
+                catch (IOException x)
                 {
+                    // Once the file is open, a failure to flush or close it is a failed save.
+                    if (!loop)
+                    {
+                        return "Unable to save pdf file: " + fileName + "\r\n" + x.Message;
+                    }
                     // ignore...most likely file is locked. We'll deal with after the using clause.
                 }
                 catch (UnauthorizedAccessException)
@@ -398,10 +406,7 @@ namespace GARRETRA.Pdf.Generator
         {
             activePage.SaveGraphicState();
             transformStack.Push(matrix);
-            if (clip.HasValue)
-            {
-                clipStack.Push(clip.Value);
-            }
+            clipStack.Push(clip);
         }
 
         public void RestoreGraphicState()
@@ -411,8 +416,7 @@ namespace GARRETRA.Pdf.Generator
             {
                 matrix = transformStack.Pop();
             }
-            // The clip is restored from the stack only if one was saved. Otherwise the current
-            // clip stays as it is.
+            // Every save pushes the clip, none included, so the clip pops with its own matrix.
             if (clipStack.Count > 0)
             {
                 clip = clipStack.Pop();
@@ -1723,13 +1727,15 @@ namespace GARRETRA.Pdf.Generator
         public void DrawImage(JpegBitmapEncoder image, double x, double y, double alpha)
         {
             if (image == null) { return; }
+            // The alpha is set inside its own save and restore, so later drawing keeps its own.
+            activePage.SaveGraphicState();
             if (!WinHost.CSharp.DoubleUtil.AreClose(alpha, 1.0))
             {
-                // The alpha is converted to a byte by truncation, for example 0.5 becomes 127. It
-                // is not restored afterwards, so it affects drawing that comes later.
+                // The alpha is converted to a byte by truncation, for example 0.5 becomes 127.
                 activePage.SetFillAlpha((byte)(alpha * 255.0));
             }
             activePage.AddImage(image, x, y);
+            activePage.RestoreGraphicState();
         }
 
         public void DrawImage(JpegBitmapEncoder image, Rect rect, double alpha)
@@ -1754,12 +1760,14 @@ namespace GARRETRA.Pdf.Generator
         public void DrawImage(JpegBitmapEncoder image, int x, int y, int width, int height, double alpha)
         {
             if(image == null) { return; }
+            activePage.SaveGraphicState();
             if (!WinHost.CSharp.DoubleUtil.AreClose(alpha, 1.0))
             {
                 activePage.SetFillAlpha((byte)(alpha * 255.0));
             }
             // Image is drawn in the lower left coordinate, so y and height need to be edited
             activePage.AddImage(image, x, AdjustY(y) + AdjustHeight(height), width, height);
+            activePage.RestoreGraphicState();
         }
 
         public void DrawImage(JpegBitmapEncoder image, Rect rect, Rect sourceRect, double alpha)
@@ -1770,12 +1778,14 @@ namespace GARRETRA.Pdf.Generator
         public void DrawImage(JpegBitmapEncoder image, Rect destinationRect, double sourceX, double sourceY, double sourceWidth, double sourceHeight, double alpha)
         {
             // The sourceRect is currently ignored.
+            activePage.SaveGraphicState();
             if (!WinHost.CSharp.DoubleUtil.AreClose(alpha, 1.0))
             {
                 activePage.SetFillAlpha((byte)(alpha * 255.0));
             }
             activePage.AddImage(image, destinationRect.Left, AdjustY(destinationRect.Top) + AdjustHeight(destinationRect.Height),
                 destinationRect.Width, destinationRect.Height);
+            activePage.RestoreGraphicState();
         }
         #endregion
 
@@ -1878,8 +1888,9 @@ namespace GARRETRA.Pdf.Generator
 
             clip = clipRect;
             // The restore also reset the current transform on the page, so the held matrix is
-            // written out again before the clip, which is in the caller's coordinates.
-            UpdateMatrix(false);
+            // written out again, with the page scale as on a new page, before the clip, which is
+            // in the caller's coordinates.
+            UpdateMatrix(true);
             UpdateClip();
         }
 
@@ -1907,8 +1918,9 @@ namespace GARRETRA.Pdf.Generator
         {
             if (newPage)
             {
-                // Only on a new page is the page scale folded into the base transform. Later
-                // matrices are written as they are, because they apply on top of this one.
+                // On a new page, and after SetClip's restore to the page's untransformed state,
+                // the page scale is folded into the base transform. Other matrices are written
+                // as they are, because they apply on top of this one.
                 activePage.AddContentLine(string.Format(CultureInfo.InvariantCulture, "{0:F4} {1:F4} {2:F4} {3:F4} {4:F4} {5:F4} cm", matrix.M11 * PageScale, matrix.M12, matrix.M21, matrix.M22 * PageScale, matrix.OffsetX, matrix.OffsetY));
             }
             else

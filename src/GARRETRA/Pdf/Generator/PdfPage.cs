@@ -118,15 +118,14 @@ namespace GARRETRA.Pdf.Generator
         }
 
         /// <summary>
-        /// The document's shared image, or, when the document does not reuse images, one the page
-        /// makes and owns.
+        /// The document's shared image, or, when the document does not reuse images, a new one
+        /// that the page owns.
         /// </summary>
         private PdfImage GetImage(JpegBitmapEncoder image)
         {
             PdfImage pdfImage = Doc.GetPdfImage(image);
-            if (pdfImage == null)
+            if (!Doc.ReuseImages)
             {
-                pdfImage = new PdfImage(Doc, image);
                 ownImages.Add(pdfImage);
             }
             return pdfImage;
