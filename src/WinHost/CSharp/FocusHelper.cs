@@ -41,8 +41,12 @@ namespace WinHost.CSharp
             {
                 if (!string.IsNullOrEmpty((string)e.NewValue))
                 {
-                    element.GotKeyboardFocus += Element_GotKeyboardFocus;
-					element.PreviewKeyDown   += Element_PreviewKeyDown;
+                    // The handlers are attached once, when a name is first set.
+                    if (string.IsNullOrEmpty((string)e.OldValue))
+                    {
+                        element.GotKeyboardFocus += Element_GotKeyboardFocus;
+                        element.PreviewKeyDown   += Element_PreviewKeyDown;
+                    }
 				}
                 else
                 {

@@ -211,17 +211,20 @@ namespace WinHost.CSharp
                 if (PreferIconFormat(elroriaIconName))
                 {
                     // Icon-format names are re-encoded as PNG by GetIconStream before GDI+ reads
-                    // them.
+                    // them. GDI+ reads a bitmap's stream as long as the bitmap lives, so a copy that
+                    // needs no stream is returned.
                     using (Stream iconStream = ImageLoader.GetIconStream(elroriaIconName, size == ImageSize.Small ? 16 : 32))
+                    using (var loaded = new System.Drawing.Bitmap(iconStream))
                     {
-                        result = new System.Drawing.Bitmap(iconStream);
+                        result = new System.Drawing.Bitmap(loaded);
                     }
                 }
                 else
                 {
                     using (Stream pngStream = GetPngStream(elroriaIconName, size))
+                    using (var loaded = new System.Drawing.Bitmap(pngStream))
                     {
-                        result = new System.Drawing.Bitmap(pngStream);
+                        result = new System.Drawing.Bitmap(loaded);
                     }
                 }
             }
@@ -288,7 +291,8 @@ namespace WinHost.CSharp
                 {
                     using (Stream iconStream = Application.GetResourceStream(new Uri("pack://application:,,,/jmpcs;Component/" + fileName, UriKind.Absolute)).Stream)
                     {
-                        BitmapDecoder bd = BitmapDecoder.Create(iconStream, BitmapCreateOptions.None, BitmapCacheOption.None);
+                        // OnLoad decodes now, as the stream is closed on return and the frames are cached.
+                        BitmapDecoder bd = BitmapDecoder.Create(iconStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
 
                         if (bd == null)
                         {

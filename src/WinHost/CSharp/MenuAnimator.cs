@@ -99,7 +99,7 @@ namespace WinHost.CSharp
 				"ShowDuration",
 				typeof(Duration),
 				typeof(MenuAnimator) ,
-				new UIPropertyMetadata(new Duration(new TimeSpan(0, 0, 0, 400))));
+				new UIPropertyMetadata(new Duration(TimeSpan.FromMilliseconds(400))));
 
 		/// <summary>
 		///  Gets or sets the length of time that the hiding animation takes.
@@ -116,7 +116,7 @@ namespace WinHost.CSharp
 				"HideDuration",
 				typeof(Duration),
 				typeof(MenuAnimator) ,
-				new UIPropertyMetadata(new Duration(new TimeSpan(0, 0, 0, 400))));
+				new UIPropertyMetadata(new Duration(TimeSpan.FromMilliseconds(400))));
 
 		/// <summary>
 		/// <para> Gets or sets the length of time that an animation takes.  <see cref="Duration"/>
@@ -136,7 +136,7 @@ namespace WinHost.CSharp
 				"Duration",
 				typeof(Duration),
 				typeof(MenuAnimator) ,
-				new UIPropertyMetadata(new Duration(new TimeSpan(0, 0, 0, 400))));
+				new UIPropertyMetadata(new Duration(TimeSpan.FromMilliseconds(400))));
 
 		/// <summary>
 		/// Gets or sets the y coordinate, in device independent pixels, by which to offset the contents
@@ -391,14 +391,17 @@ namespace WinHost.CSharp
 					Interval = AutoHideMenuLeaveCloseDelay
 				};
 				// System.Timers.Timer raises Elapsed on a pool thread, so the collapse is
-				// marshalled to the dispatcher. AutoReset is false, so it fires only once.
+				// marshalled to the dispatcher, and the field is only touched there, as by the
+				// mouse leave and Dispose. AutoReset is false, so it fires only once.
 				mouseTimer.Elapsed += (object sender, ElapsedEventArgs args) => {
-					if (mouseTimer != null) {
-						mouseTimer.Stop();
-					}
-					// Clearing the field lets a later mouse leave start a fresh timer.
-					mouseTimer = null;
-					Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(CollapseBecauseMouseLeft));
+					Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => {
+						if (mouseTimer != null) {
+							mouseTimer.Stop();
+						}
+						// Clearing the field lets a later mouse leave start a fresh timer.
+						mouseTimer = null;
+						CollapseBecauseMouseLeft();
+					}));
 				};
 				mouseTimer.Start();
 			} else if ((mouseTimer != null) && (mouseTimer.Enabled)) {
@@ -446,7 +449,7 @@ namespace WinHost.CSharp
 				// The child is measured with unlimited height, so its DesiredSize is its full
 				// natural height however much of it shows.
 				child.Measure(new Size(constraint.Width, double.PositiveInfinity));
-				desiredSize = new Size(this.DesiredSize.Width, child.DesiredSize.Height);
+				desiredSize = new Size(child.DesiredSize.Width, child.DesiredSize.Height);
 			}
 			// When idle, a collapsed menu is CollapsedHeight tall. While animating, height is the
 			// child's height plus YOffset, with CollapsedHeight as the floor. For example, 30 +

@@ -222,10 +222,16 @@ namespace WinHost.CSharp
                 // stays over the strip for a while.
                 mouseTimer = new Timer();
                 // AutoReset stays true on this timer, so KillHoverTimer stops it on the first
-                // tick. Without that, it would expand again every interval.
+                // tick. Without that, it would expand again every interval. Both run on the
+                // dispatcher, and only for the timer still pending: one that a mouse leave or a
+                // click has killed, or a later one, is left alone.
                 mouseTimer.Elapsed += (object sender, ElapsedEventArgs args) => {
-                    KillHoverTimer();
-                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(ExpandOnHover));
+                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => {
+                        if (mouseTimer == sender) {
+                            KillHoverTimer();
+                            ExpandOnHover();
+                        }
+                    }));
                 };
 
                 // With the defaults, entering at X = 30 waits 1000 ms and entering at X = 80 waits

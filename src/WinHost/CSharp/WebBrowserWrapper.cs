@@ -32,11 +32,9 @@ namespace WinHost.CSharp
         public WebBrowserWrapper()
         {
             BrowserControl = new WebBrowser();
-            LoadCompletedEventHandler loadCompleteHandler = null;
-            loadCompleteHandler = (s, e) => {
-                // The handler removes itself, so m_DOM is captured and TitleChanged raised only
-                // for the first completed load; later navigations change neither.
-                BrowserControl.LoadCompleted -= loadCompleteHandler;
+            LoadCompletedEventHandler loadCompleteHandler = (s, e) => {
+                // Every completed load, the first and each later navigation, takes the new
+                // document and raises TitleChanged.
                 m_DOM = (HTMLDocument)(BrowserControl.Document);
                 if (null != m_DOM && null != TitleChanged) {
                     TitleChanged((object)(this), new TitleChangedEventArgs() {
