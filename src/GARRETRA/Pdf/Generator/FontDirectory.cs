@@ -318,14 +318,14 @@ namespace GARRETRA.Pdf.Generator
 						{
 							UInt32 fontOffset = FontInfo.ReadUInt32(fontFileContent, 12 + (i * 4));
 							FontInfo fontInfo = new FontInfo(fontFileContent, (Int32)fontOffset, true, i);
-							ReadFontInfo(fontFile, fontInfo);
+							AddFontInfo(fontFile, fontInfo);
 						}
 					}
 					else if (Path.GetExtension(fontFile).ToUpper(CultureInfo.InvariantCulture) == ".TTF" ||
 						Path.GetExtension(fontFile).ToUpper(CultureInfo.InvariantCulture) == ".OTF")
 					{
 						FontInfo fontInfo = new FontInfo(File.ReadAllBytes(fontFile), 0, false, 0);
-						ReadFontInfo(fontFile, fontInfo);
+						AddFontInfo(fontFile, fontInfo);
 					}
 					// True also for extensions that are skipped without parsing. False when the
 					// file is missing or one of the listed exceptions occurs.
@@ -340,7 +340,7 @@ namespace GARRETRA.Pdf.Generator
 			return false;
 		}
 
-		private static void ReadFontInfo(string fontFile, FontInfo fontInfo)
+		private static void AddFontInfo(string fontFile, FontInfo fontInfo)
 		{
 			if (fontInfo != null)
 			{

@@ -147,7 +147,7 @@ namespace GARRETRA.Pdf.Generator
                 else if (string.Compare("head", tag, StringComparison.OrdinalIgnoreCase) == 0)
                     ReadHead(bytes, tbloffset);
                 else if (string.Compare("hhea", tag, StringComparison.OrdinalIgnoreCase) == 0)
-                    numberOfHMetrics = ReadHoriztonalHeader(bytes, tbloffset);
+                    numberOfHMetrics = ReadHorizontalHeader(bytes, tbloffset);
                 else if (string.Compare("cmap", tag, StringComparison.OrdinalIgnoreCase) == 0)
                 { //Well-formed fonts are expected to have the MS (3,1) cmap subtable.
                     //Fonts with the Unicode platform (0,3) mapping are also possible, as long as they are well formed.
@@ -177,7 +177,7 @@ namespace GARRETRA.Pdf.Generator
             fixedPitch = ReadUInt32(bytes, tableOffset + 12) != 0;
         }
 
-        private uint ReadHoriztonalHeader(byte[] bytes, uint tableOffset)
+        private uint ReadHorizontalHeader(byte[] bytes, uint tableOffset)
         {
             // numberOfHMetrics is the last field of hhea, at offset 34.
             return ReadUInt16(bytes, tableOffset + 34);
@@ -349,10 +349,10 @@ namespace GARRETRA.Pdf.Generator
 
         private static double ReadFixed(byte[] bytes, long offset)
         {
-            var mantissa = ReadInt16(bytes, offset);
+            var integerPart = ReadInt16(bytes, offset);
             // The signed integer part and the unsigned fraction add up, e.g. -12 with 0x8000
             // gives -11.5.
-            return mantissa + (ReadUInt16(bytes, offset + 2)/65536.0);
+            return integerPart + (ReadUInt16(bytes, offset + 2)/65536.0);
         }
 
         private void ReadOS2(byte[] bytes, uint tableOffset)

@@ -50,11 +50,11 @@ namespace GARRETRA.Pdf.Generator
 
         private static double GetTheta(double startAngle, double endAngle)
         {
-            double tanThing = Math.Tan((endAngle - startAngle)/2);
-            double tanThingSquared = tanThing*tanThing;
+            double halfAngleTangent = Math.Tan((endAngle - startAngle)/2);
+            double halfAngleTangentSquared = halfAngleTangent*halfAngleTangent;
             // Tangent length factor for one cubic spanning the angle d:
             // sin(d)*(sqrt(4+3tan²(d/2))-1)/3; for 90 degrees this is about 0.5523.
-            return Math.Sin(endAngle - startAngle)*(Math.Sqrt(4 + 3*tanThingSquared) - 1)/3;
+            return Math.Sin(endAngle - startAngle)*(Math.Sqrt(4 + 3*halfAngleTangentSquared) - 1)/3;
         }
 
         private Point GetEllipsePoint(double angle)

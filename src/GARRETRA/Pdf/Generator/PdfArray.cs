@@ -34,14 +34,14 @@ namespace GARRETRA.Pdf.Generator
             writer.Write('[');
             // Counts down entries so a newline is written after every 40th element and keeps lines
             // short.
-            int value = 40;
+            int entriesLeftOnLine = 40;
             foreach (string entry in arrayElements)
             {
-                value--;
+                entriesLeftOnLine--;
                 writer.Write(entry);
-                if (value == 0)
+                if (entriesLeftOnLine == 0)
                 {
-                    value = 40;
+                    entriesLeftOnLine = 40;
                     writer.Write('\n');
                 }
                 else

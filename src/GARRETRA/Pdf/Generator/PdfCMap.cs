@@ -12,7 +12,7 @@ namespace GARRETRA.Pdf.Generator
     {
         private static int nameCounter = 0;
 
-        private readonly string fileName;
+        private readonly string cmapName;
 
         private readonly string registry;
         private readonly string ordering;
@@ -26,11 +26,11 @@ namespace GARRETRA.Pdf.Generator
             this.registry = string.Format(CultureInfo.InvariantCulture, "GARRETRAReg{0:D3}", nameCounter);
             this.ordering = string.Format(CultureInfo.InvariantCulture, "GARRETRAOrd{0:D3}", nameCounter);
             this.supplement = "0";
-            this.fileName = this.registry + "-" + this.ordering + "-000";
+            this.cmapName = this.registry + "-" + this.ordering + "-000";
 
             // The CMapName entry must match the /CMapName written into the stream by Update.
             this.SetEntry("Type", "/CMap");
-            this.SetEntry("CMapName", "/" + this.fileName);
+            this.SetEntry("CMapName", "/" + this.cmapName);
             // The CMap owns the dictionary and disposes it with itself.
             PdfDictionary cidSystemInfo = new PdfDictionary(doc, false);
             cidSystemInfo.SetEntry("Registry", "(" + registry + ")");
@@ -51,8 +51,8 @@ namespace GARRETRA.Pdf.Generator
             this.AddContentLine("%!PS-Adobe-3.0 Resource-CMap");
             this.AddContentLine("%%DocumentNeededResources: ProcSet (CIDInit)");
             this.AddContentLine("%%IncludeResource: ProcSet (CIDInit");
-            this.AddContentLine("%%BeginResource: CMap " + this.fileName + ")");
-            this.AddContentLine("%%Title: (" + this.fileName + " " + this.registry + " " + this.ordering + " " + this.supplement);
+            this.AddContentLine("%%BeginResource: CMap " + this.cmapName + ")");
+            this.AddContentLine("%%Title: (" + this.cmapName + " " + this.registry + " " + this.ordering + " " + this.supplement);
             this.AddContentLine("%%Version: 1.000");
             this.AddContentLine("%%EndComments");
             this.AddContentLine("/CIDInit /ProcSet findresource begin");
@@ -63,10 +63,10 @@ namespace GARRETRA.Pdf.Generator
             this.AddContentLine("/Ordering (" + this.ordering + ") def");
             this.AddContentLine("/Supplement " + this.supplement + " def");
             this.AddContentLine("end def");
-            this.AddContentLine("/CMapName /" + this.fileName + " def");
+            this.AddContentLine("/CMapName /" + this.cmapName + " def");
             this.AddContentLine("/CMapVersion 1.000");
             this.AddContentLine("/CMapType 2 def");
-            this.WriteCodeSpaces(fontInfo, glyphInfoList);
+            this.WriteMappings(fontInfo, glyphInfoList);
             this.AddContentLine("endcmap");
             this.AddContentLine("CMapName currentdict /CMap");
             this.AddContentLine("defineresource pop");
@@ -79,7 +79,7 @@ namespace GARRETRA.Pdf.Generator
         /// <summary>
         /// Writes one mapping per distinct glyph code, in ascending code order.
         /// </summary>
-        private void WriteCodeSpaces(FontInfo fontInfo, List<GlyphInfo> glyphInfoList)
+        private void WriteMappings(FontInfo fontInfo, List<GlyphInfo> glyphInfoList)
         {
             // Der folgende Code geht davon aus, dass es pro Glyphcode nur ein Zeichen gibt.
 

@@ -37,23 +37,23 @@ namespace GARRETRA.Pdf.Generator
             widthArray = new PdfWidthArray(doc);
             SetEntry("W", widthArray.Reference);
 
-            PdfDictionary childObject = null;
+            PdfDictionary cidSystemInfo = null;
             try
             {
-                childObject = new PdfDictionary(doc, false);
+                cidSystemInfo = new PdfDictionary(doc, false);
                 // Values are written verbatim, so the leading space and PDF string parentheses are
                 // part of each value.
-                childObject.SetEntry("Registry", " (Adobe)");
-                childObject.SetEntry("Ordering", " (Identity)");
-                childObject.SetEntry("Supplement", " 0");
-                SetEntry("CIDSystemInfo", childObject);
+                cidSystemInfo.SetEntry("Registry", " (Adobe)");
+                cidSystemInfo.SetEntry("Ordering", " (Identity)");
+                cidSystemInfo.SetEntry("Supplement", " 0");
+                SetEntry("CIDSystemInfo", cidSystemInfo);
                 // Ownership has passed to this dictionary; clearing the local stops the finally
                 // block from disposing it.
-                childObject = null;
+                cidSystemInfo = null;
             }
             finally
             {
-                childObject?.Dispose();
+                cidSystemInfo?.Dispose();
             }
 
             descriptor = new PdfFontDescriptor(doc);
@@ -113,11 +113,11 @@ namespace GARRETRA.Pdf.Generator
                 var keeps = new List<short>();
                 foreach (GlyphInfo gi in keepList)
                 {
-                    foreach (int glypn in gi.Glyphs)
+                    foreach (int glyph in gi.Glyphs)
                     {
                         // Keep list entries are 16-bit glyph ids; larger indices would wrap when
                         // cast to short.
-                        keeps.Add((short)glypn);
+                        keeps.Add((short)glyph);
                     }
                 }
 
@@ -143,13 +143,12 @@ namespace GARRETRA.Pdf.Generator
             //Takes the first non-zero glyph width as default width - and writes it to DW - needs to be done befor the widthArray is updated
             if (fi.Widths.Count > 0)
             {
-                var maxWidthIndex = 0;
+                var defaultWidth = 0;
                 foreach (int w in fi.Widths)
                 {
                     if (w != 0)
                     {
-                        // The value stored is the first non-zero width itself, not an index.
-                        maxWidthIndex = w;
+                        defaultWidth = w;
                         break;
                     }
                 }
@@ -157,7 +156,7 @@ namespace GARRETRA.Pdf.Generator
                 // Widths are scaled to 1/1000 em and rounded, e.g. 1229 units at 2048 per em gives
                 // 600.
                 SetEntry("DW",
-                    ((int)(maxWidthIndex * 1000 / (double)unitsPerEm + 0.5)).ToString(CultureInfo.InvariantCulture));
+                    ((int)(defaultWidth * 1000 / (double)unitsPerEm + 0.5)).ToString(CultureInfo.InvariantCulture));
             }
 
             //Now update the widths array.

@@ -583,12 +583,12 @@ namespace GARRETRA.Pdf.Generator
 
         internal static string CreateFontName(string fontName, int id)
         {
-            var ns = new StringBuilder();
+            var subsetTag = new StringBuilder();
             // The three-letter tag encodes the id in base 26. For example, id 28 gives A, B, C.
-            ns.Append((char)('A' + id / 26 / 26));
+            subsetTag.Append((char)('A' + id / 26 / 26));
             id -= (id / 26 / 26) * 26 * 26;
-            ns.Append((char)('A' + id / 26));
-            ns.Append((char)('A' + id % 26));
+            subsetTag.Append((char)('A' + id / 26));
+            subsetTag.Append((char)('A' + id % 26));
 
             var sb = new StringBuilder();
             foreach (char c in fontName)
@@ -602,7 +602,7 @@ namespace GARRETRA.Pdf.Generator
             }
             // Only spaces are escaped, as #20, in the returned name. The escaped copy built in sb
             // is not used.
-            return string.Format(CultureInfo.InvariantCulture, "GARRETRA{0}+{1}", ns.ToString(), fontName.Replace(" ", "#20"));
+            return string.Format(CultureInfo.InvariantCulture, "GARRETRA{0}+{1}", subsetTag.ToString(), fontName.Replace(" ", "#20"));
         }
 
         private void WriteTrailer(PdfWriter writer, long xrefStart)
@@ -1094,9 +1094,9 @@ namespace GARRETRA.Pdf.Generator
                 // height.
                 foreach (string s in text.Split('\r', '\n'))
                 {
-                    Size temp = this.MeasureString(s, font, exact);
-                    size.Height += temp.Height;
-                    size.Width = Math.Max(size.Width, temp.Width);
+                    Size lineSize = this.MeasureString(s, font, exact);
+                    size.Height += lineSize.Height;
+                    size.Width = Math.Max(size.Width, lineSize.Width);
                 }
 
                 return size;
@@ -1104,8 +1104,8 @@ namespace GARRETRA.Pdf.Generator
 
             FontInfo fi = FontDirectory.FindFontInfo(font.Name, font.Italic, font.Bold);
             double width = 0.0;
-            List<GlyphInfo> l = ScriptAdjust.GetGlyphs(text, fi);
-            foreach (GlyphInfo g in l)
+            List<GlyphInfo> glyphs = ScriptAdjust.GetGlyphs(text, fi);
+            foreach (GlyphInfo g in glyphs)
             {
                 width += (g.GetWidth() * font.Size) / (this.pageScale * g.FontInfo.UnitsPerEm);
             }
