@@ -4,6 +4,7 @@ using System.Windows;
 using GARRETRA.Pdf.Generator;
 using WinHost.CSharp;
 using Colors = System.Windows.Media.Colors;
+using WFDashStyle = System.Drawing.Drawing2D.DashStyle;
 
 namespace PdfAlertExample
 {

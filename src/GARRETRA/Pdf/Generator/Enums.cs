@@ -35,18 +35,4 @@ namespace GARRETRA.Pdf.Generator
         /// </summary>
         Close = 128
     }
-
-    /// <summary>
-    /// The values run from 0 to 5 in the same order as the Windows Forms DashStyle members of the
-    /// same names.
-    /// </summary>
-    public enum WFDashStyle
-    {
-        Solid = 0,
-        Dash = 1,
-        Dot = 2,
-        DashDot = 3,
-        DashDotDot = 4,
-        Custom = 5,
-    }
 }

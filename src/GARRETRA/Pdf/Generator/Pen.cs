@@ -1,4 +1,5 @@
 using System.Windows.Media;
+using WFDashStyle = System.Drawing.Drawing2D.DashStyle;
 
 namespace GARRETRA.Pdf.Generator
 {
