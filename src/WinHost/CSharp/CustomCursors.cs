@@ -73,15 +73,15 @@ namespace WinHost.CSharp
 			}
 			// Any int casts without a check, so an out-of-range id becomes an unnamed enum value
 			// and falls through to the arrow fallback.
-			ElroriaCursors jc = (ElroriaCursors)cursorId;
+			ElroriaCursors elroriaCursor = (ElroriaCursors)cursorId;
 
-			if( cursorLookup.ContainsKey( jc ) )
+			if( cursorLookup.ContainsKey( elroriaCursor ) )
 			{
-				Cursor cursor1 = cursorLookup[jc];
+				Cursor cursor1 = cursorLookup[elroriaCursor];
 				return cursor1;
 			}
 
-			return LoadCursor( jc );
+			return LoadCursor( elroriaCursor );
 		}
 
 		static void Init()

@@ -66,8 +66,8 @@ namespace WinHost.CSharp
             // Two rows beyond the regular ones: the second to last holds the other item and the
             // last holds the none item. A part row counts as a whole one, so 7 items over 5
             // columns give 2 + 2 = 4 rows. A column count of zero makes this divide by zero.
-            int RowCount = (this.m_MaxItems + this.ColumnDefinitions.Count - 1) / this.ColumnDefinitions.Count + 2;
-            while (this.RowDefinitions.Count < RowCount)
+            int rowCount = (this.m_MaxItems + this.ColumnDefinitions.Count - 1) / this.ColumnDefinitions.Count + 2;
+            while (this.RowDefinitions.Count < rowCount)
             {
                 this.RowDefinitions.Add(new RowDefinition());
             }

@@ -79,7 +79,7 @@ namespace WinHost.CSharp
 
             // Unknown ids give null rather than an exception. Mapped names are mixed case;
             // LoadByName lowercases them.
-            string resourceName = ImageLoader.MapIDBToReource.LookupIDB(resourceId);
+            string resourceName = ImageLoader.MapIDBToResource.LookupIDB(resourceId);
             if (resourceName == null)
             {
                 return null;
@@ -607,7 +607,7 @@ namespace WinHost.CSharp
         }
 
         /// <summary>Provides mapping operations from IDB names to ELRORIA resource IDs.</summary>
-        internal class MapIDBToReource
+        internal class MapIDBToResource
         {
             /// <summary>Provides a mapping between ELRORIA IDB built-in icons and ELRORIA icon names.</summary>
             private static readonly Dictionary<string, string> IDBNameMap = new Dictionary<string, string>
@@ -748,7 +748,7 @@ namespace WinHost.CSharp
             };
 
             // Prevent class from being created.
-            private MapIDBToReource()
+            private MapIDBToResource()
             {
             }
 

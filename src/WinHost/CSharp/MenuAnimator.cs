@@ -195,10 +195,10 @@ namespace WinHost.CSharp
 		/// </summary>
 		static MenuAnimator() {
 			try {
-				string ahmlcd_Key = System.Configuration.ConfigurationManager.AppSettings["AutoHideMenuLeaveCloseDelay"];
+				string leaveCloseDelaySetting = System.Configuration.ConfigurationManager.AppSettings["AutoHideMenuLeaveCloseDelay"];
 				// TryParse writes 0 to the field when it fails, so the fallback assignment is
 				// needed to avoid a zero delay.
-				if (ahmlcd_Key == null || !(double.TryParse(ahmlcd_Key, out AutoHideMenuLeaveCloseDelay))) {
+				if (leaveCloseDelaySetting == null || !(double.TryParse(leaveCloseDelaySetting, out AutoHideMenuLeaveCloseDelay))) {
 					AutoHideMenuLeaveCloseDelay = MenuAnimator.DefaultAutoHideMenuLeaveCloseDelay;
 				}
 			} catch (System.Configuration.ConfigurationErrorsException) {

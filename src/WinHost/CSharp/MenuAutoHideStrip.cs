@@ -180,12 +180,12 @@ namespace WinHost.CSharp
         /// </summary>
         static MenuAutoHideStrip() {
             try {
-                string ahmhsd_Key = System.Configuration.ConfigurationManager.AppSettings["AutoHideMenuHoverShortDelay"];
-                if (ahmhsd_Key == null || !(Double.TryParse(ahmhsd_Key, out AutoHideMenuHoverShortDelay))) {
+                string hoverDelaySetting = System.Configuration.ConfigurationManager.AppSettings["AutoHideMenuHoverShortDelay"];
+                if (hoverDelaySetting == null || !(Double.TryParse(hoverDelaySetting, out AutoHideMenuHoverShortDelay))) {
                     AutoHideMenuHoverShortDelay = MenuAutoHideStrip.DefaultAutoHideHoverShortDelay;
                 }
-                ahmhsd_Key = System.Configuration.ConfigurationManager.AppSettings["AutoHideMenuHoverLongDelay"];
-                if (ahmhsd_Key == null || !(Double.TryParse(ahmhsd_Key, out AutoHideMenuHoverLongDelay))) {
+                hoverDelaySetting = System.Configuration.ConfigurationManager.AppSettings["AutoHideMenuHoverLongDelay"];
+                if (hoverDelaySetting == null || !(Double.TryParse(hoverDelaySetting, out AutoHideMenuHoverLongDelay))) {
                     AutoHideMenuHoverLongDelay = MenuAutoHideStrip.DefaultAutoHideHoverLongDelay;
                 }
             } catch (System.Configuration.ConfigurationErrorsException) {

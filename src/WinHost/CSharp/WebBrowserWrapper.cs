@@ -73,27 +73,27 @@ namespace WinHost.CSharp
         public void DOM_doSaveAs()
         {
             if (m_DOM != null) {
-                string filter;
+                string fileName;
                 // A null or relative url leaves no file name to suggest, so the dialog gets an
                 // empty one.
                 try {
                     Uri uri = new Uri(m_DOM.url);
                     // E.g. AbsolutePath "/docs/page.html" gives "page.html"; a path ending in "/"
                     // gives an empty name.
-                    filter = Path.GetFileName(uri.AbsolutePath);
+                    fileName = Path.GetFileName(uri.AbsolutePath);
                 }
                 catch (NullReferenceException) {
-                    filter = "";
+                    fileName = "";
                 }
                 catch (ArgumentException) {
-                    filter = "";
+                    fileName = "";
                 }
                 catch (UriFormatException) {
-                    filter = "";
+                    fileName = "";
                 }
                 // With showUI true the browser's own Save As dialog opens, prefilled with that
                 // name.
-                m_DOM.execCommand("SaveAs", true, filter);
+                m_DOM.execCommand("SaveAs", true, fileName);
             }
         }
 

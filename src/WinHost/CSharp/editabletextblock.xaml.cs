@@ -100,9 +100,9 @@ namespace WinHost.CSharp
                 return;
             }
 
-            var IsSelectionActive = (bool?)GetValue(System.Windows.Controls.Primitives.Selector.IsSelectionActiveProperty);
+            var isSelectionActive = (bool?)GetValue(System.Windows.Controls.Primitives.Selector.IsSelectionActiveProperty);
 
-            if (IsSelected && !IsEditing && (IsSelectionActive ?? true))
+            if (IsSelected && !IsEditing && (isSelectionActive ?? true))
             {
                 if (editTimer == null)
                 {
