@@ -51,20 +51,20 @@ namespace WinHost.CSharp
                 m_MessagePanel.MaxWidth = 700;
             // The content is assigned before the empty check, so an empty okText still ends with
             // the left button removed.
-            m_LeftButton.Content = (object)(okText ?? throw new ArgumentNullException("okText"));
+            m_LeftButton.Content = okText ?? throw new ArgumentNullException("okText");
             if (okText.Length == 0)
                 m_ButtonPanel.Children.Remove(m_LeftButton);
             if (otherText.Length == 0)
                 m_ButtonPanel.Children.Remove(m_MiddleButton);
             else
-                m_MiddleButton.Content = (object)otherText;
+                m_MiddleButton.Content = otherText;
             if (cancelText.Length == 0)
                 m_ButtonPanel.Children.Remove(m_RightButton);
             else
             {
                 // Only the right button is ever a cancel button, so Escape dismisses through it
                 // only when cancelText is non-empty.
-                m_RightButton.Content = (object)cancelText;
+                m_RightButton.Content = cancelText;
                 m_RightButton.IsCancel = true;
             }
 
@@ -125,16 +125,17 @@ namespace WinHost.CSharp
         protected override void OnSourceInitialized(EventArgs e)
         {
             base.OnSourceInitialized(e);
-            IntPtr handle = new WindowInteropHelper((Window)this).Handle;
+            IntPtr handle = new WindowInteropHelper(this).Handle;
             // The style is narrowed to 32 bits before the bit arithmetic.
-            uint windowLong = (uint)(int)NativeMethods.GetWindowLong(handle, -20);
+            uint windowLong = (uint)NativeMethods.GetWindowLong(handle, NativeMethods.GWL_EXSTYLE);
             // Sets bit 0 and clears bit 8 (0x100), keeping every other style bit as read.
             uint newLong = (windowLong | 1U) & 4294967039U;
-            NativeMethods.SetWindowLongPtr(new HandleRef((object)this, handle), -20,
+            NativeMethods.SetWindowLongPtr(new HandleRef(this, handle), NativeMethods.GWL_EXSTYLE,
                 (IntPtr)(long)newLong);
             NativeMethods.SendMessage(handle, 128U, IntPtr.Zero, IntPtr.Zero);
             NativeMethods.SendMessage(handle, 128U, (IntPtr)1U, IntPtr.Zero);
-            NativeMethods.SetWindowPos(handle, IntPtr.Zero, 0, 0, 0, 0, 39);
+            NativeMethods.SetWindowPos(handle, IntPtr.Zero, 0, 0, 0, 0,
+                NativeMethods.SWP_NOSIZE | NativeMethods.SWP_NOMOVE | NativeMethods.SWP_NOZORDER | NativeMethods.SWP_FRAMECHANGED);
             IntPtr systemMenu = NativeMethods.GetSystemMenu(handle, false);
             NativeMethods.EnableMenuItem(systemMenu, 61488U, 2U);
             NativeMethods.EnableMenuItem(systemMenu, 61472U, 2U);
@@ -157,7 +158,7 @@ namespace WinHost.CSharp
             // with ShowDialog. Close covers that case.
             try
             {
-                DialogResult = new bool?(true);
+                DialogResult = true;
             }
             catch (InvalidOperationException)
             {

@@ -73,7 +73,7 @@ namespace WinHost.CSharp
                     if (pixels[3] != 255)
                         return null;
                     else
-                        return new PointHitTestResult(ClickThruVisual ?? (Visual)this, hitTestParameters.HitPoint);
+                        return new PointHitTestResult(ClickThruVisual ?? this, hitTestParameters.HitPoint);
                 }
             }
 

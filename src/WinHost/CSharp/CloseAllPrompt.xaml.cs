@@ -52,11 +52,11 @@ namespace WinHost.CSharp
 			const int wsExDlgModalFrame = 0x00000001;
 			const int wsExWindowEdge = 0x00000100;
 
-			Int32 extendedStyle = (int) NativeMethods.GetWindowLong(hWnd, (int) NativeMethods.GWL_EXSTYLE);
+			Int32 extendedStyle = NativeMethods.GetWindowLong(hWnd, NativeMethods.GWL_EXSTYLE);
 			extendedStyle |= wsExDlgModalFrame;
 			extendedStyle &= ~wsExWindowEdge;
 
-			NativeMethods.SetWindowLongPtr(new HandleRef(this, hWnd), (int) NativeMethods.GWL_EXSTYLE, (IntPtr) extendedStyle);
+			NativeMethods.SetWindowLongPtr(new HandleRef(this, hWnd), NativeMethods.GWL_EXSTYLE, (IntPtr) extendedStyle);
 
 			// Remove the window's small and large icons
 
@@ -66,8 +66,8 @@ namespace WinHost.CSharp
 			NativeMethods.SendMessage(hWnd, wmSetIcon, (IntPtr) 1, IntPtr.Zero);
 			// SWP_FRAMECHANGED applies the new frame style; the other flags keep position, size
 			// and z-order.
-			NativeMethods.SetWindowPos(hWnd, IntPtr.Zero, 0, 0, 0, 0, (uint) (NativeMethods.SWP_FRAMECHANGED |
-																			  NativeMethods.SWP_NOMOVE | NativeMethods.SWP_NOSIZE | NativeMethods.SWP_NOZORDER));
+			NativeMethods.SetWindowPos(hWnd, IntPtr.Zero, 0, 0, 0, 0, NativeMethods.SWP_FRAMECHANGED |
+																			  NativeMethods.SWP_NOMOVE | NativeMethods.SWP_NOSIZE | NativeMethods.SWP_NOZORDER);
 
 			const uint mfByCommand = 0x00000000;
 			const uint mfDisabled = 0x00000002;

@@ -77,8 +77,7 @@ namespace WinHost.CSharp
 
 			if( cursorLookup.ContainsKey( elroriaCursor ) )
 			{
-				Cursor cursor1 = cursorLookup[elroriaCursor];
-				return cursor1;
+				return cursorLookup[elroriaCursor];
 			}
 
 			return LoadCursor( elroriaCursor );
@@ -123,11 +122,11 @@ namespace WinHost.CSharp
 				{
 					try
 					{
-						Cursor cursor1 = new Cursor( curStream );
-						if( cursor1 != null )
+						Cursor cursor = new Cursor( curStream );
+						if( cursor != null )
 						{
-							cursorLookup[elroriaCursors] = cursor1;
-							return cursor1;
+							cursorLookup[elroriaCursors] = cursor;
+							return cursor;
 						}
 					}
 					catch( IOException )

@@ -59,8 +59,7 @@ namespace WinHost.CSharp
 
             for (int i = 0; i < columnCount; i++)
             {
-                ColumnDefinition col = new ColumnDefinition();
-                this.ColumnDefinitions.Add(col);
+                this.ColumnDefinitions.Add(new ColumnDefinition());
             }
 
             // Two rows beyond the regular ones: the second to last holds the other item and the

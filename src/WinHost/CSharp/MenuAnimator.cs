@@ -43,7 +43,7 @@ namespace WinHost.CSharp
 				"OpacityAnimation",
 				typeof(bool),
 				typeof(MenuAnimator),
-				new UIPropertyMetadata((bool)true));
+				new UIPropertyMetadata(true));
 
 		/// <summary>
 		///  Gets or sets a value that indicates whether the content in the <see cref="MenuAnimator"/>
@@ -62,7 +62,7 @@ namespace WinHost.CSharp
 				"IsExpanded",
 				typeof(bool),
 				typeof(MenuAnimator),
-				new PropertyMetadata((bool)true, IsExpandedChanged));
+				new PropertyMetadata(true, IsExpandedChanged));
 
 		/// <summary>
 		///  Gets or sets a <see cref="DoubleAnimation"/> that describes the height animation.

@@ -192,7 +192,7 @@ namespace WinHost.CSharp {
             border.Child = g;
 
             // signal
-            ItemAdded?.Invoke((object)lbi, EventArgs.Empty);
+            ItemAdded?.Invoke(lbi, EventArgs.Empty);
 
             // ItemAdded has already fired with this container as sender, before it is prepared for
             // its item.
@@ -261,7 +261,7 @@ namespace WinHost.CSharp {
                     if (tick > 1000.0) {
                         // Fires on every DragOver after more than 1000 ticks on one item, not
                         // once: entered at 5000, DragOvers at 6200 and 6300 both fire.
-                        DragHover?.Invoke((object)this, new DragHoverEventArgs(item));
+                        DragHover?.Invoke(this, new DragHoverEventArgs(item));
                     }
                 } else {
                     m_LastDragOverItem = item;

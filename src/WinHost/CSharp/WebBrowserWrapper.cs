@@ -37,7 +37,7 @@ namespace WinHost.CSharp
                 // document and raises TitleChanged.
                 m_DOM = (HTMLDocument)(BrowserControl.Document);
                 if (null != m_DOM && null != TitleChanged) {
-                    TitleChanged((object)(this), new TitleChangedEventArgs() {
+                    TitleChanged(this, new TitleChangedEventArgs() {
                         NewTitle = m_DOM.title
                     });
                 }

@@ -1125,8 +1125,7 @@ namespace GARRETRA.Pdf.Generator
             Size size = MeasureString(text, font, width);
             // The line count is the measured height divided by one line height, rounded to
             // nearest. For example, 34.5 / 11.5 + 0.5 truncates to 3.
-            int lines = (int)(size.Height / (font.Size * (fi.LineGap + fi.Ascent - fi.Descent) / (fi.UnitsPerEm * this.PageScale)) + 0.5);
-            return lines;
+            return (int)(size.Height / (font.Size * (fi.LineGap + fi.Ascent - fi.Descent) / (fi.UnitsPerEm * this.PageScale)) + 0.5);
         }
 
         public Size MeasureString(string text, Font font, int width)
